@@ -423,9 +423,9 @@ public class GameManager : MonoBehaviour
         }
 
         // shootOrder + extraShoots picks the ball. 0 is the first ball on a fresh rack and 1 the
-        // second. 2 is the third ball of a tenth frame where a strike was followed by a
-        // non-strike. CreatePins is the only place that sets shootOrder back to 0, while
-        // extraShoots keeps counting until the frame ends.
+        // second, or the bonus ball after a tenth-frame spare. 2 is the third ball of a tenth frame
+        // that began with a strike. CreatePins is the only place that sets shootOrder back to 0,
+        // while extraShoots keeps counting until the frame ends.
         switch (shootOrder + extraShoots)
         {
             case 0:
@@ -463,7 +463,9 @@ public class GameManager : MonoBehaviour
 
                 if (extraShoots == 1)
                 {
-                    if (points[points.Count - 2] == 10) //10. - 20.
+                    // The first ball of the tenth was a strike, so this is its second ball; else this
+                    // is the bonus ball after a spare.
+                    if (GetScoreText(playerNumber, shootNumber, ScoreType.Score).text == "X")
                     {
                         GetScoreText(playerNumber, shootNumber, ScoreType.Special).text = left == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
                         if (left == 10)
@@ -507,9 +509,9 @@ public class GameManager : MonoBehaviour
 
             case 2:
 
-                //X 10. X.
-
-                GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = left == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                // X X then a fresh rack (shootOrder 0) shows X for ten; X and a non-strike share the
+                // rack with this ball (shootOrder 1), so ten is a spare.
+                GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = left == 10 ? shootOrder == 0 ? "X" : "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
 
                 end10th = true;
 
@@ -699,6 +701,7 @@ public class GameManager : MonoBehaviour
         ChangeState(State.Starting);
         shootNumber = 0;
         shootOrder = 0;
+        extraShoots = 0;
         playerNumber = 0;
         InitializePlayers(gamePlayerNumber);
         CleanAndReloadPins(true);
