@@ -215,8 +215,7 @@ public class Lane
             case "tilt" when one: Input.acceleration.x = a[0]; break;
             case "newball" when none && game.newBallButton.activeSelf: game.LateBallInTrigger(); break;
             case "continue" when none && game.continueButton.activeSelf: game.GoToHomePosition(); break;
-            case "throw" when numbers && a.Length > 0 && a.Skip(1).All(p => Whole(p, 1, 10)): Throw(a, true); break;
-            case "stuck" when numbers && a.Length > 0 && a.Skip(1).All(p => Whole(p, 1, 10)): Throw(a, false); break;
+            case string c when (c == "throw" || c == "stuck") && numbers && a.Length > 0 && a.Skip(1).All(p => Whole(p, 1, 10)): Throw(a, c == "throw"); break;
 
             default:
                 Console.WriteLine("not a command, or not now: " + line);
@@ -233,7 +232,7 @@ public class Lane
     /// A finger swipes a[0] px up from the middle of the screen while the phone's y tilt swings with
     /// it (1/320 of that a frame, which gives both control methods about the same speed). Half a second
     /// after the ball leaves the hand, the pins a[1..] fall and, unless it is stuck, the ball drops into
-    /// the pit.
+    /// the pit. With no ball thrown (the game not ready), nothing falls.
     /// </summary>
     void Throw(float[] a, bool reachesPit)
     {
@@ -250,19 +249,19 @@ public class Lane
         Input.acceleration.y = 0;
         Frames(1);
 
-        foreach (float pin in a.Skip(1))
-        {
-            game.activePins.transform.FindChild("Pin" + pin).rotation = fallen;
-        }
-
         if (game.activeBall)
         {
             Console.WriteLine("ball velocity " + game.activeBall.GetComponent<Rigidbody>().velocity);
-        }
 
-        if (reachesPit)
-        {
-            game.BallIn();
+            foreach (float pin in a.Skip(1))
+            {
+                game.activePins.transform.FindChild("Pin" + pin).rotation = fallen;
+            }
+
+            if (reachesPit)
+            {
+                game.BallIn();
+            }
         }
 
         Frames(reachesPit ? 2 : 8);
@@ -271,7 +270,7 @@ public class Lane
     /// <summary>
     /// The banner, the shown buttons, the selected ball, where the player stands and the shown rows.
     /// </summary>
-    public void Show()
+    void Show()
     {
         string buttons = string.Join(", ", new[] { game.newBallButton, game.continueButton }.Where(b => b.activeSelf).Select(b => b.name));
         bool muted = game.musicButton.transform.FindChild("Mute").gameObject.activeSelf;
