@@ -800,6 +800,9 @@ public class GameManager : MonoBehaviour
 
     public void GoToMenu()
     {
+        // Leaving from the game over screen also restarts the time that ActivateContinute stopped.
+        Time.timeScale = 1;
+
         GameOver();
 
         // GameOver sets its own state first. Switching to Menu then restarts the 3 second camera

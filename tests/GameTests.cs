@@ -218,6 +218,14 @@ public class JobTests : LaneTest
 
         Assert.Equal(1, Time.timeScale);
         Assert.Contains("Menu plays MenuGameToMenu", Printed);
+
+        StartGame(1);
+        Gutters(20);
+        lane.Do("menu");
+        StartGame(1);
+        Throw("1 2");
+
+        Assert.Equal("2", lane.Frame(0, 0));
     }
 
     [Fact]
