@@ -354,7 +354,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public bool CalculateScorePoints()
     {
-        bool k = false;
+        bool newRack = false;
 
 		List<int> points = score[playerNumber];
 
@@ -522,68 +522,68 @@ public class GameManager : MonoBehaviour
         }
 
         int total = 0;
-        int i2 = 0;
-        int i3 = 0;
-        int i4 = 0;
+        int frame = 0;
+        int frameBall = 0;
+        int framePins = 0;
 
-        // Replays every ball of this player to rebuild the running totals. i2 is the frame, i3 the
-        // ball within it and i4 the pins in that frame so far. Example: balls 10, 3, 4 write 17
+        // Replays every ball of this player to rebuild the running totals, counting the frame, the
+        // ball within it and the pins in that frame so far. Example: balls 10, 3, 4 write 17
         // under frame 1 (10 plus the 3 + 4 bonus) and 24 under frame 2.
-        for (int i5 = 0; i5 < points.Count; i5++)
+        for (int i = 0; i < points.Count; i++)
         {
-            var point = points[i5];
+            var point = points[i];
 
-            i4 += point;
+            framePins += point;
 
             total += point;
 
-            bool check = false;
+            bool showTotal = false;
 
-            if (i4 == 10)
+            if (framePins == 10)
             {
-                int s = -1;
-                int s2 = -1;
+                int nextBall = -1;
+                int nextTwoBalls = -1;
 
                 // -1 marks a bonus ball not yet thrown, and the frame's total stays hidden until
                 // that ball is in.
-                if (points.Count > i5 + 1)
+                if (points.Count > i + 1)
                 {
-                    s = points[i5 + 1];
+                    nextBall = points[i + 1];
                 }
 
-                if (points.Count > i5 + 2)
+                if (points.Count > i + 2)
                 {
-                    s2 = points[i5 + 1] + points[i5 + 2];
+                    nextTwoBalls = points[i + 1] + points[i + 2];
                 }
 
-                switch (i3)
+                switch (frameBall)
                 {
                     case 0:
 
-                        if (s2 >= 0) //X X 20. .
+                        if (nextTwoBalls >= 0) //X X 20. .
                         {
                             // Only frames 0 to 8 get a bonus; the extra balls of the tenth frame
                             // are already added as plain points.
-                            if (i2 < 9)
+                            if (frame < 9)
                             {
-                                total += s2;
+                                total += nextTwoBalls;
                             }
 
-                            check = true;
+                            showTotal = true;
                         }
 
                         break;
 
                     case 1:
 
-                        if (s >= 0) //X 10. .
+                        if (nextBall >= 0) //X 10. .
                         {
-                            if (i2 < 9)
+                            if (frame < 9)
                             {
-                                total += s;
+                                total += nextBall;
                             }
 
-                            check = true;
+                            showTotal = true;
                         }
 
                         break;
@@ -595,27 +595,27 @@ public class GameManager : MonoBehaviour
 
             // An open frame shows its total after its second ball. When the tenth frame ends,
             // every frame total is written.
-            if ((i4 < 10 && i3 == 1) || end10th)
+            if ((framePins < 10 && frameBall == 1) || end10th)
             {
-                check = true;
+                showTotal = true;
             }
 
-            if (check)
+            if (showTotal)
             {
-                // A strike inside the tenth frame pushes i2 past 9, so it is capped to the last
+                // A strike inside the tenth frame pushes frame past 9, so it is capped to the last
                 // column.
-                GetScoreText(playerNumber, Mathf.Min(i2, 9), ScoreType.Total).text = total.ToString();
+                GetScoreText(playerNumber, Mathf.Min(frame, 9), ScoreType.Total).text = total.ToString();
             }
 
-            i3++;
+            frameBall++;
 
             // A frame closes on 10 pins or a third ball. In frames 0 to 8 it also closes after two
             // balls, and in the tenth after two balls that leave pins standing.
-            if (i4 == 10 || i3 == 3 || (i3 == 2 && i2 < 9) || (i3 == 2 && i2 == 9 && i4 < 10))
+            if (framePins == 10 || frameBall == 3 || (frameBall == 2 && frame < 9) || (frameBall == 2 && frame == 9 && framePins < 10))
             {
-                i4 = 0;
-                i3 = 0;
-                i2++;
+                framePins = 0;
+                frameBall = 0;
+                frame++;
             }
         }
 
@@ -623,7 +623,7 @@ public class GameManager : MonoBehaviour
         // shootOrder, and the true result asks for a full rack.
         if (shootNumber == 9 && left == 10)
         {
-            k = true;
+            newRack = true;
             extraShoots++;
         }
         else
@@ -637,7 +637,7 @@ public class GameManager : MonoBehaviour
 		{
 			playerNumber++;
 
-			k = true;
+			newRack = true;
 
 			shootOrder = 0;
 			extraShoots = 0;
@@ -652,7 +652,7 @@ public class GameManager : MonoBehaviour
 
         if (end10th)
         {
-            k = true;
+            newRack = true;
         }
 
         // The pin diagram is shown only when pins remain and no split effect plays.
@@ -665,7 +665,7 @@ public class GameManager : MonoBehaviour
 
         AdManager.LoadInterstitial(false);
 
-        return k;
+        return newRack;
     }
 
 	Text GetScoreText(int player, int shoot, ScoreType type)
@@ -723,15 +723,15 @@ public class GameManager : MonoBehaviour
         {
             // Scoring runs first because the reload animation chosen below depends on the result
             // and on the shootOrder it updates.
-            bool stay = CalculateScorePoints();
+            bool newRack = CalculateScorePoints();
 
             ChangeState(State.ThrownEnding);
             newBallButton.SetActive(false);
             continueButton.SetActive(false);
 
-            // stay is true whenever the frame ended or the tenth frame earned another ball;
+            // newRack is true whenever the frame ended or the tenth frame earned another ball;
             // otherwise the standing pins are kept for the next ball.
-            if (shootOrder ==  2 || stay) //end10th
+            if (shootOrder ==  2 || newRack) //end10th
             {
                 headAnimation.Play("CleanAndReload");
             }
