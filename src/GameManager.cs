@@ -825,7 +825,7 @@ public class GameManager : MonoBehaviour
             Destroy(activePins);
         }
 
-        activePins = Instantiate(labutsPrefab) as GameObject;
+        activePins = Instantiate(labutsPrefab);
 
         foreach (Rigidbody item in activePins.GetComponentsInChildren<Rigidbody>())
         {
@@ -843,7 +843,7 @@ public class GameManager : MonoBehaviour
         }
 
 
-        activeBall = Instantiate(ballPrefab) as GameObject;
+        activeBall = Instantiate(ballPrefab);
 
         activeBallRigid = activeBall.GetComponent<Rigidbody>();
 
@@ -1181,7 +1181,7 @@ public class GameManager : MonoBehaviour
 
                         // Using z as the lower bound keeps the largest value seen, so z ends as
                         // the peak speed of the last same-sign run, between 0.3 and 2.
-                        z = Mathf.Clamp(Mathf.Abs(speed), z, 2);
+                        z = Mathf.Clamp(speed, z, 2);
                         d--;
                     }
 
