@@ -273,9 +273,9 @@ public class GameManager : MonoBehaviour
         rootPosition = rootTransform.position;
     }
      
-    public void SetControlMethod(int metd)
+    public void SetControlMethod(int method)
     {
-        controlMethod = (ControlMethod)metd;
+        controlMethod = (ControlMethod)method;
     }
 
     public void InitializePlayers(int playerNumber)
@@ -395,20 +395,20 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        int left = 0;
+        int pinsDown = 0;
 
         // Pins from earlier balls of this frame still lie on this rack and are taken off. Example:
         // 7 on the first ball and 9 down after the second give 9 - 7 = 2 for this ball.
         for (int i = 0; i < shootOrder; i++)
         {
-            left += points[points.Count - 1 - i];
+            pinsDown += points[points.Count - 1 - i];
         }
 
-        totalPoint -= left;
+        totalPoint -= pinsDown;
 
         points.Add(totalPoint);
 
-        left += totalPoint;
+        pinsDown += totalPoint;
 
         // && binds tighter than ||, so a split also needs one standing pin from 4/7 and one from
         // 6/10.
@@ -430,7 +430,7 @@ public class GameManager : MonoBehaviour
         {
             case 0:
 
-                if (left == 10)
+                if (pinsDown == 10)
                 {
                     if (shootNumber == 9)
                     {
@@ -467,16 +467,16 @@ public class GameManager : MonoBehaviour
                     // is the bonus ball after a spare.
                     if (GetScoreText(playerNumber, shootNumber, ScoreType.Score).text == "X")
                     {
-                        GetScoreText(playerNumber, shootNumber, ScoreType.Special).text = left == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
-                        if (left == 10)
+                        GetScoreText(playerNumber, shootNumber, ScoreType.Special).text = pinsDown == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                        if (pinsDown == 10)
                         {
                             strikeAnimation.Play();
                         }
                     }
                     else
                     {
-                        GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = left == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
-                        if (left == 10)
+                        GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = pinsDown == 10 ? "X" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                        if (pinsDown == 10)
                         {
                             strikeAnimation.Play();
                         }
@@ -486,11 +486,11 @@ public class GameManager : MonoBehaviour
                 }
                 else if (extraShoots == 2) //X X 20.
                 {
-                    GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = left == 10 ? "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                    GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = pinsDown == 10 ? "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
 
                     end10th = true;
 
-                    if (left == 10)
+                    if (pinsDown == 10)
                     {
                         strikeAnimation.Play();
                     }
@@ -498,8 +498,8 @@ public class GameManager : MonoBehaviour
                 else
                 {
                     //X 10. 20.
-                    GetScoreText(playerNumber, shootNumber, ScoreType.Special).text = left == 10 ? "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
-                    if (left == 10)
+                    GetScoreText(playerNumber, shootNumber, ScoreType.Special).text = pinsDown == 10 ? "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                    if (pinsDown == 10)
                     {
                         spareAnimation.Play();
                     }
@@ -511,7 +511,7 @@ public class GameManager : MonoBehaviour
 
                 // X X then a fresh rack (shootOrder 0) shows X for ten; X and a non-strike share the
                 // rack with this ball (shootOrder 1), so ten is a spare.
-                GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = left == 10 ? shootOrder == 0 ? "X" : "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
+                GetScoreText(playerNumber, shootNumber, ScoreType.Final).text = pinsDown == 10 ? shootOrder == 0 ? "X" : "/" : totalPoint == 0 ? "-" : totalPoint.ToString();
 
                 end10th = true;
 
@@ -621,7 +621,7 @@ public class GameManager : MonoBehaviour
 
         // All pins down in the tenth frame earns another ball. extraShoots grows instead of
         // shootOrder, and the true result asks for a full rack.
-        if (shootNumber == 9 && left == 10)
+        if (shootNumber == 9 && pinsDown == 10)
         {
             newRack = true;
             extraShoots++;
@@ -656,7 +656,7 @@ public class GameManager : MonoBehaviour
         }
 
         // The pin diagram is shown only when pins remain and no split effect plays.
-        if (left < 10 && !split)
+        if (pinsDown < 10 && !split)
         {
             menuAnimation.Play("ShowHidePinsUI");
         }
@@ -1192,10 +1192,10 @@ public class GameManager : MonoBehaviour
                     // In Flick mode x holds time / 2 and y holds touch height / 50. Example: 500
                     // px upward in 0.25 s on a 2000 px screen gives (10 / 2000) / 0.125 * 30 =
                     // 1.2. Downward swipes come out negative and clamp to 0.3.
-                    float averageDistanceX = data[data.Count - 1].x - data[0].x;
-                    float averageDistanceY = (data[data.Count - 1].y - data[0].y) / Screen.height;
+                    float duration = data[data.Count - 1].x - data[0].x;
+                    float distance = (data[data.Count - 1].y - data[0].y) / Screen.height;
 
-                    z = Mathf.Clamp((averageDistanceY / averageDistanceX) * 30, z, 2);
+                    z = Mathf.Clamp((distance / duration) * 30, z, 2);
 
                     break;
 
